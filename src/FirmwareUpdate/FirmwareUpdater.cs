@@ -109,7 +109,7 @@ namespace IXSALIA.Journal.TFD500.Communication.FirmwareUpdate
                 {
                     // Progress is computed from the previous frame's end before the new length is
                     // known, so it trails by one frame and 100 is reported only after the loop.
-                    int percent = ((index + frameLength) * 100) / rawFirmware.Length;
+                    int percent = (index * 100) / rawFirmware.Length;
 
                     frameLength = (rawFirmware[index] * 256 + rawFirmware[index + 1]) + 2;
                     var frame = new byte[frameLength];
