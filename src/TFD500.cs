@@ -304,6 +304,7 @@ namespace IXSALIA.Journal.TFD500.Communication
         {
             ReadRemaining();
             SendMessage(message);
+            Thread.Sleep(TFD500.GetBreakBetweenOperationsInMs(message.Opcode));
 
             int expectedRawAnswerLengthOfOpcode = TFD500.GetExpectedRawAnswerLengthOfOpcode(message.Opcode);
             var rawAnswer = new List<byte>();
