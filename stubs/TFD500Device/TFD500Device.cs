@@ -154,6 +154,10 @@ namespace IXSALIA.Journal.TFD500.Stubs
             catch (OperationCanceledException)
             {
             }
+            catch (ObjectDisposedException)
+            {
+                // The line closed under it: Ctrl+C ends socat too.
+            }
         }
 
 
