@@ -1,4 +1,5 @@
 using System;
+using System.Globalization;
 using System.IO;
 using System.Linq;
 using IXSALIA.Journal.TFD500.Communication.Protocol;
@@ -156,7 +157,7 @@ namespace IXSALIA.Journal.TFD500.Communication.Tests
         {
             // Reading i is i tenths of a degree: bytes 0x00 and i, 150 readings across two pages.
             var port = NewPort();
-            using (new TFD500Device(port, WriteReadings(Enumerable.Range(0, 150).Select(i => (i / 10d).ToString(System.Globalization.CultureInfo.InvariantCulture)).ToArray())))
+            using (new TFD500Device(port, WriteReadings(Enumerable.Range(0, 150).Select(i => (i / 10d).ToString(CultureInfo.InvariantCulture)).ToArray())))
             using (var tfd500 = new TFD500(port))
             {
                 var expected = Enumerable.Range(0, TFD500FlashPage.PageSize).Select(index => index < 44 ? (byte)(index % 2 == 0 ? 0 : 128 + index / 2) : (byte)0xFF);
