@@ -23,8 +23,8 @@ namespace IXSALIA.Journal.TFD500.Stubs
     {
 
         public const string FirmwareVersion = "TFD500 stand-in 1.0";
-        public const byte Ack = 0x11;
 
+        private const byte Ack = 0x11;
         private const int PageSize = 256;
         private const string TimeFormat = "dd.MM.yy HH mm ss";
         private const int PollTimeoutInMs = 100;
