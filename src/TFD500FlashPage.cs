@@ -25,7 +25,7 @@ namespace IXSALIA.Journal.TFD500.Communication
         {
             if (rawFlashPage == null || rawFlashPage.Length != PageSize)
             {
-                throw new ArgumentException(string.Format("raw flash page is invalid (size = {0})", rawFlashPage.Length));
+                throw new ArgumentException(string.Format("raw flash page is invalid (size = {0})", rawFlashPage?.Length.ToString() ?? "null"));
             }
 
             this.rawFlashPage = (byte[])rawFlashPage.Clone();

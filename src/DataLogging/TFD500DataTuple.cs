@@ -89,7 +89,7 @@ namespace IXSALIA.Journal.TFD500.Communication.DataLogging
             int expectedRawDataTupleLength = GetRawLengthOfTuple(measuringMode);
             if (rawDataTuple == null || GetRawLengthOfTuple(measuringMode) != rawDataTuple.Length)
             {
-                throw new ArgumentException(string.Format("length of raw data tuple is invalid (is: {0}, expected: {1})", rawDataTuple.Length, expectedRawDataTupleLength));
+                throw new ArgumentException(string.Format("length of raw data tuple is invalid (is: {0}, expected: {1})", rawDataTuple?.Length.ToString() ?? "null", expectedRawDataTupleLength));
             }
         }
 
