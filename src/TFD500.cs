@@ -133,7 +133,7 @@ namespace IXSALIA.Journal.TFD500.Communication
         /// </summary>
         public void ReadRemaining()
         {
-            var dataBuffer = new byte[ReadTimeoutInMs];
+            var dataBuffer = new byte[500];
             try
             {
                 serialPort.Read(dataBuffer, 0, dataBuffer.Length);
@@ -275,7 +275,7 @@ namespace IXSALIA.Journal.TFD500.Communication
                     return 1;
                 case TFD500Opcodes.ReadLoggingDataProperties:
                 case TFD500Opcodes.ReadConfiguration:
-                    return TFD500.WriteTimeoutInMsForSerialPort;
+                    return 25;
                 case TFD500Opcodes.ReadFlashPage:
                     return TFD500FlashPage.PageSize;
                 case TFD500Opcodes.ReadFirmwareVersion:
