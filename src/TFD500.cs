@@ -326,7 +326,7 @@ namespace IXSALIA.Journal.TFD500.Communication
                 }
 
                 var rawBytesResized = new byte[amountOfBytesRead];
-                Array.Copy(rawBytes, rawBytesResized, amountOfBytesRead < rawBytes.Length ? amountOfBytesRead : rawBytes.Length);
+                Array.Copy(rawBytes, rawBytesResized, amountOfBytesRead);
 
                 rawAnswer.AddRange(rawBytesResized);
                 if (rawAnswer.Count >= expectedRawAnswerLengthOfOpcode)

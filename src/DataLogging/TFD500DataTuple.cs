@@ -87,7 +87,7 @@ namespace IXSALIA.Journal.TFD500.Communication.DataLogging
         private static void CheckLengthOfRawDataTuple(TFD500MeasuringMode measuringMode, byte[] rawDataTuple)
         {
             int expectedRawDataTupleLength = GetRawLengthOfTuple(measuringMode);
-            if (rawDataTuple == null || GetRawLengthOfTuple(measuringMode) != rawDataTuple.Length)
+            if (rawDataTuple == null || expectedRawDataTupleLength != rawDataTuple.Length)
             {
                 throw new ArgumentException(string.Format("length of raw data tuple is invalid (is: {0}, expected: {1})", rawDataTuple?.Length.ToString() ?? "null", expectedRawDataTupleLength));
             }
@@ -116,7 +116,7 @@ namespace IXSALIA.Journal.TFD500.Communication.DataLogging
         /// </summary>
         private static int ConvertByteToHumidity(byte rawHumidity)
         {
-            return (int)rawHumidity;
+            return rawHumidity;
         }
 
     }
